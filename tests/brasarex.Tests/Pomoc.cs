@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Bramki;
 using Xunit;
 
@@ -49,6 +51,18 @@ namespace Bramki.Tests
         {
             Wysylka.Konfiguruj();
             return Parametry.Wykonaj(args) && Program.Foldery_Tworz();
+        }
+
+        /// <summary>
+        /// The e-dokumenty stand-in's base address, on a free port of this machine.
+        /// </summary>
+        public static string AdresBramki()
+        {
+            var gniazdo = new TcpListener(IPAddress.Loopback, 0);
+            gniazdo.Start();
+            int port = ((IPEndPoint)gniazdo.LocalEndpoint).Port;
+            gniazdo.Stop();
+            return "http://127.0.0.1:" + port + "/api/Storage/";
         }
 
         public static Chilkat.Cert Certyfikat(string wystawionyDla)
