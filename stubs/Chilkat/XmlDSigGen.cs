@@ -131,6 +131,10 @@ namespace Chilkat
                     if (references[i].Uri != "")
                     {
                         XmlNode target = document.SelectSingleNode("//*[@Id='" + references[i].Uri.Substring(1) + "']");
+                        if (target == null)
+                        {
+                            return false;
+                        }
                         signedInfo.ChildNodes[2 + i].LastChild.InnerText = Digest(target);
                     }
                 }
@@ -141,7 +145,7 @@ namespace Chilkat
                 sb.Text = document.OuterXml;
                 return true;
             }
-            catch (Exception e) when (e is XmlException || e is CryptographicException || e is NullReferenceException)
+            catch (Exception e) when (e is XmlException || e is CryptographicException)
             {
                 return false;
             }
