@@ -58,7 +58,7 @@ namespace Bramki.Tests
         [Fact]
         public void Anuluj_ZapisujeKod291IZamykaOkno()
         {
-            // Esc once the window is active and has read the certificates.
+            // Anuluj once the window is active and has read the certificates.
             Czekaj(() => ((ComboBox)okno.Controls["cmb_Certyfikat"]).Items.Count > 0);
             ((Button)okno.Controls["btn_Zamknij"]).PerformClick();
             Czekaj(() => !okno.Visible);
