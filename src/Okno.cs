@@ -117,6 +117,7 @@ namespace Bramki
             if (!Certyfikat.HasPrivateKey())
             {
                 MessageBox.Show("Nie można się połączyć z kartą", "Podpis cyfrowy");
+                Formatuj("G");
                 return;
             }
 

@@ -24,7 +24,7 @@ namespace Bramki
                 Zmienne.PlikOdp = args[0];
                 // Without an existing folder for the response file, a message box is the only
                 // possible report.
-                if (!Directory.Exists(Path.GetDirectoryName(Zmienne.PlikOdp)))
+                if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(Zmienne.PlikOdp))))
                 {
                     MessageBox.Show("Folder pliku odpowiedzi nie istnieje : " + Zmienne.PlikOdp, "Program Bramka-eDeklaracje");
                     Application.Exit();
@@ -116,7 +116,7 @@ namespace Bramki
                 Zmienne.PlikXml = args[3];
                 // FolderXml keeps a trailing backslash so file names can be appended. Example:
                 // "C:\dek\PIT.xml" gives FolderXml "C:\dek\" and PlikXml "PIT.xml".
-                Zmienne.FolderXml = Path.GetDirectoryName(Zmienne.PlikXml) + "\\";
+                Zmienne.FolderXml = Path.GetDirectoryName(Path.GetFullPath(Zmienne.PlikXml)) + "\\";
                 Zmienne.PlikXml = Path.GetFileName(Zmienne.PlikXml);
 
                 if (!File.Exists(Zmienne.FolderXml + Zmienne.PlikXml))
@@ -212,7 +212,7 @@ namespace Bramki
             if (args.Length > 2)
             {
                 Zmienne.PlikXml = args[2];
-                Zmienne.FolderXml = Path.GetDirectoryName(Zmienne.PlikXml) + "\\";
+                Zmienne.FolderXml = Path.GetDirectoryName(Path.GetFullPath(Zmienne.PlikXml)) + "\\";
                 Zmienne.PlikXml = Path.GetFileName(Zmienne.PlikXml);
                 if (!File.Exists(Zmienne.FolderXml + Zmienne.PlikXml))
                 {

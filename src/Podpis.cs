@@ -290,7 +290,7 @@ namespace Bramki
             + "    <EncryptionKey algorithm=\"RSA\" mode=\"ECB\" padding=\"PKCS#1\" encoding=\"Base64\"><<aesKeyAsBase64>></EncryptionKey>\r\n"
             + "    <DocumentList>\r\n"
             + "        <Document>\r\n"
-            + "            <FormCode systemCode=\"<<kodSystemowy>>\" schemaVersion=\"<<wersjaSchemy>>\">JPK_VAT</FormCode>\r\n"
+            + "            <FormCode systemCode=\"<<kodSystemowy>>\" schemaVersion=\"<<wersjaSchemy>>\"><<kodFormularza>></FormCode>\r\n"
             + "            <FileName><<filename>></FileName>\r\n"
             + "            <ContentLength><<originalLength>></ContentLength>\r\n"
             + "            <HashValue algorithm=\"SHA-256\" encoding=\"Base64\"><<sha256hashAsBase64>></HashValue>\r\n"

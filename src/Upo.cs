@@ -49,6 +49,10 @@ namespace Bramki
 
                     }
                 }
+                else
+                {
+                    Bramka.Blad(response1);
+                }
             }
             catch (Exception ex)
             {

@@ -49,12 +49,13 @@ namespace Bramki
                 settings.ValidationType = ValidationType.Schema;
 
                 // Create the XmlReader object for file
-                XmlReader reader = XmlReader.Create(Zmienne.FolderXml+Zmienne.PlikXml, settings);
-
-                XmlDocument document = new XmlDocument();
-                document.Load(reader);
-                ValidationEventHandler eventHandler = new ValidationEventHandler(Struktura_Handler);
-                document.Validate(eventHandler);
+                using (XmlReader reader = XmlReader.Create(Zmienne.FolderXml+Zmienne.PlikXml, settings))
+                {
+                    XmlDocument document = new XmlDocument();
+                    document.Load(reader);
+                    ValidationEventHandler eventHandler = new ValidationEventHandler(Struktura_Handler);
+                    document.Validate(eventHandler);
+                }
             }
             catch (Exception e)
             {
@@ -77,9 +78,11 @@ namespace Bramki
             XmlSchemaSet schema_st = new XmlSchemaSet();
             schema_st.Add(Zmienne.AdresXsd, Zmienne.PlikXsd);
 
-            XmlReader reader = XmlReader.Create(Zmienne.FolderXml + Zmienne.PlikXml);
             XmlDocument document = new XmlDocument();
-            document.Load(reader);
+            using (XmlReader reader = XmlReader.Create(Zmienne.FolderXml + Zmienne.PlikXml))
+            {
+                document.Load(reader);
+            }
             string lXml = document.InnerXml;
 
             Schemat_Sprawdz(lXml, schema_st);

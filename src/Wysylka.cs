@@ -31,9 +31,11 @@ namespace Bramki
                 HttpResponseMessage response1 = await client.PostAsync(Zmienne.Adres+"InitUploadSigned?enableValidateQualifiedSignature="+((true).ToString()), new StringContent(str));
                 var content1 = await response1.Content.ReadAsStringAsync(); 
 
-                if (response1.IsSuccessStatusCode &  response1.StatusCode.ToString() != "OK")
+                if (!response1.IsSuccessStatusCode &  response1.StatusCode.ToString() != "OK")
                 {
                     Bramka.Blad(response1);
+                    Program.Zapisz();
+                    Okno.Zakoncz();
                     return;
                 }
 
@@ -62,9 +64,18 @@ namespace Bramki
                 {
                     if (response2.StatusCode.ToString() == "Created")
                     {
-                        // The file stream is closed only after a 201 Created response.
+                        // The file stream is closed here after a 201 Created response, and below
+                        // after a failed one.
                         lStream.Close();
                     }
+                }
+                else
+                {
+                    lStream.Close();
+                    Bramka.Blad(response2);
+                    Program.Zapisz();
+                    Okno.Zakoncz();
+                    return;
                 }
 
                 
@@ -81,18 +92,23 @@ namespace Bramki
                         Okno.Akcja_Linia("OK", false);
                         Zmienne.BramkaNumRef = lNumRef;
                         Zmienne.BramkaBlobId = lBlobName;
-                        // Code 200 is set only when FinishUpload answers OK. Otherwise the earlier
-                        // BramkaKod remains.
+                        // Code 200 is set only when FinishUpload answers OK. A 2xx other than OK
+                        // keeps the earlier BramkaKod.
                         Odpowiedz("200", "Poprawnie zakończona sesja");
                     }
+                }
+                else
+                {
+                    Bramka.Blad(response3);
                 }
                 Program.Zapisz();
                 Okno.Zakoncz();
             }
             catch (Exception ex)
             {
-                // On an exception, Program.Zapisz and Okno.Zakoncz are not called.
                 Odpowiedz("320", "Nie udało sie wysłać pliku - wyjatek : " + ex.Message);
+                Program.Zapisz();
+                Okno.Zakoncz();
             }
         }
 

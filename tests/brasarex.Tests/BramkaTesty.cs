@@ -36,8 +36,10 @@ namespace Bramki.Tests
             Task.Run(() => Upo.Wykonaj()).Wait();
         }
 
-        [Fact]
-        public void Wysylka_PrzesylaDokumentAStatusZwracaUpo()
+        /// <summary>
+        /// Action W up to a signed document in a new folder, which it returns.
+        /// </summary>
+        private string Podpisz()
         {
             string folder = Pomoc.Folder();
             Assert.True(Pomoc.Start(folder + "odp.txt", "W", "T", folder + "deklaracja.xml", Pomoc.Dane + "mf.cer"));
@@ -45,13 +47,26 @@ namespace Bramki.Tests
             new Okno();
             Okno.Certyfikat = Pomoc.Certyfikat("Jan Testowy");
             Assert.True(Podpis.Wykonaj());
+            return folder;
+        }
 
-            // As in the window: the sending goes on in the window's message loop.
+        /// <summary>
+        /// As in the window: the sending goes on in the window's message loop.
+        /// </summary>
+        private static void Wyslij()
+        {
             Task wysylka = Wysylka.Wykonaj();
             while (!wysylka.IsCompleted)
             {
                 Application.DoEvents();
             }
+        }
+
+        [Fact]
+        public void Wysylka_PrzesylaDokumentAStatusZwracaUpo()
+        {
+            string folder = Podpisz();
+            Wyslij();
 
             string odpowiedz = File.ReadAllText(folder + "odp.txt");
             Assert.Contains("\r\nBRAMKAKOD=200\r\nBRAMKATEKST=Poprawnie zakończona sesja\r\nBRAMKANUMREF=" + Zmienne.BramkaNumRef + "\r\nBRAMKABLOBID=" + Zmienne.BramkaBlobId + "\r\n", odpowiedz);
@@ -75,6 +90,25 @@ namespace Bramki.Tests
             Assert.Contains("<SkrotDokumentu>" + skrot + "</SkrotDokumentu>", odpowiedz);
         }
 
+        /// <summary>
+        /// A changed signed value fails InitUploadSigned, a changed encrypted file fails the PUT, and a
+        /// stopped gateway fails the connection: each failure is saved in the response file.
+        /// </summary>
+        [Fact]
+        public void Wysylka_BladBramkiZapisujeKod()
+        {
+            foreach (var (zmiana, kod) in new (Action<string>, string)[] {
+                (folder => File.WriteAllText(folder + "deklaracja.xades", File.ReadAllText(folder + "deklaracja.xades").Replace("<DocumentType>JPK<", "<DocumentType>JPX<")), "400"),
+                (folder => File.AppendAllText(Zmienne.FolderTmp + Zmienne.PlikAes, " "), "400"),
+                (folder => bramka.Stop(), "320") })
+            {
+                string folder = Podpisz();
+                zmiana(folder);
+                Wyslij();
+                Assert.Contains("\r\nBRAMKAKOD=" + kod + "\r\n", File.ReadAllText(folder + "odp.txt"));
+            }
+        }
+
         [Fact]
         public void Status_NieznanyNumerIBramkaNiedostepna()
         {
@@ -84,6 +118,12 @@ namespace Bramki.Tests
             Sprawdz();
             Assert.Contains("\r\nBRAMKAKOD=404\r\n", File.ReadAllText(folder + "odp.txt"));
 
+            // A path that the gateway does not serve: its HTTP status is recorded.
+            Zmienne.Adres = adres.Replace("Storage", "Brak");
+            Sprawdz();
+            Assert.Contains("\r\nBRAMKAKOD=400\r\nBRAMKATEKST='Bad Request'\r\n", File.ReadAllText(folder + "odp.txt"));
+
+            Zmienne.Adres = adres;
             bramka.Stop();
             Sprawdz();
             Assert.Contains("\r\nBRAMKAKOD=390\r\nBRAMKATEKST=Nie udało sie sprawdzić statusu wyjatek : ", File.ReadAllText(folder + "odp.txt"));

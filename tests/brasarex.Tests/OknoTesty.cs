@@ -56,6 +56,19 @@ namespace Bramki.Tests
         }
 
         [Fact]
+        public void Podpisz_CertyfikatBezKlucza_ZostawiaOknoGotowe()
+        {
+            var lista = (ComboBox)okno.Controls["cmb_Certyfikat"];
+            Czekaj(() => lista.Items.Count > 0);
+            ((CheckBox)okno.Controls["chb_Wszystkie"]).Checked = true;
+            lista.SelectedIndex = lista.Items.Cast<string>().ToList().FindIndex(p => p.StartsWith("Wystawiony dla : Bramka Testowa MF "));
+
+            Assert.Equal("Podpis cyfrowy", Pomoc.Komunikaty(() => ((Button)okno.Controls["btn_Podpisz"]).PerformClick()));
+            Assert.True(okno.Controls["btn_Podpisz"].Enabled && okno.Controls["btn_Zamknij"].Enabled);
+            okno.Close();
+        }
+
+        [Fact]
         public void Anuluj_ZapisujeKod291IZamykaOkno()
         {
             // Anuluj once the window is active and has read the certificates.

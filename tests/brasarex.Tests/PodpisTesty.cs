@@ -40,6 +40,7 @@ namespace Bramki.Tests
             // The MF private key opens the AES key, which opens the zip with the document.
             XNamespace ns = "http://e-dokumenty.mf.gov.pl";
             XElement manifest = XElement.Parse(xades);
+            Assert.Equal("PIT-37", (string)manifest.Descendants(ns + "FormCode").Single());
             var mf = new X509Certificate2(Pomoc.Dane + "mf.pfx", "test");
             using (Aes aes = Aes.Create())
             {

@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
 using Bramki;
 using Xunit;
 
@@ -63,6 +65,28 @@ namespace Bramki.Tests
             int port = ((IPEndPoint)gniazdo.LocalEndpoint).Port;
             gniazdo.Stop();
             return "http://127.0.0.1:" + port + "/api/Storage/";
+        }
+
+        /// <summary>
+        /// Runs the action, closing each message box that it shows; returns their titles.
+        /// </summary>
+        public static string Komunikaty(Action akcja)
+        {
+            string tytuly = "";
+            using (var zegar = new Timer { Interval = 200 })
+            {
+                zegar.Tick += (nadawca, e) =>
+                {
+                    foreach (Form okno in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        tytuly += okno.Text;
+                        okno.Close();
+                    }
+                };
+                zegar.Start();
+                akcja();
+            }
+            return tytuly;
         }
 
         public static Chilkat.Cert Certyfikat(string wystawionyDla)
