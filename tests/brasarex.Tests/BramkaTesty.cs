@@ -123,7 +123,6 @@ namespace Bramki.Tests
             Sprawdz();
             Assert.Contains("\r\nBRAMKAKOD=400\r\nBRAMKATEKST='Bad Request'\r\n", File.ReadAllText(folder + "odp.txt"));
 
-            Zmienne.Adres = adres;
             bramka.Stop();
             Sprawdz();
             Assert.Contains("\r\nBRAMKAKOD=390\r\nBRAMKATEKST=Nie udało sie sprawdzić statusu wyjatek : ", File.ReadAllText(folder + "odp.txt"));
