@@ -225,19 +225,19 @@ namespace Bramki
             }
 
             // readit
-            string mcode = File.ReadAllText(lPlikDo);
-            string systemCode =  Regex.Match(mcode, "wersjaSchemy=\"(.*?)\"").Groups[1].ToString();
-            string schemaVersion = Regex.Match(mcode, "kodSystemowy=\"(.*?)\"").Groups[1].ToString();
+            string xmlContent = File.ReadAllText(lPlikDo);
+            string schemaVersion =  Regex.Match(xmlContent, "wersjaSchemy=\"(.*?)\"").Groups[1].ToString();
+            string systemCode = Regex.Match(xmlContent, "kodSystemowy=\"(.*?)\"").Groups[1].ToString();
             // Group 2 is the KodFormularza content under any prefix. The back-reference requires
             // the closing tag to use the same prefix. With no match, the result is "".
-            string formCode = Regex.Match(mcode, "<(.*?:)?KodFormularza.*?>(.*?)</\\1?KodFormularza>").Groups[2].ToString();
+            string formCode = Regex.Match(xmlContent, "<(.*?:)?KodFormularza.*?>(.*?)</\\1?KodFormularza>").Groups[2].ToString();
             string originalLength = new System.IO.FileInfo(lPlikDo).Length.ToString();
             string compressedEncryptedLength = new System.IO.FileInfo(lPlikAes).Length.ToString();
 
             string finalTemplate = SzablonXml()
                 .Replace("<<aesKeyAsBase64>>", encryptedEncodedAesKey)
-                .Replace("<<kodSystemowy>>", schemaVersion)
-                .Replace("<<wersjaSchemy>>", systemCode)
+                .Replace("<<kodSystemowy>>", systemCode)
+                .Replace("<<wersjaSchemy>>", schemaVersion)
                 .Replace("<<kodFormularza>>", formCode)
                 .Replace("<<filename>>", Path.GetFileName(lPlikDo))
                 .Replace("<<originalLength>>", originalLength)
