@@ -35,12 +35,11 @@ namespace Bramki
                         // Code 300 is overwritten just below by the parsed Code and Description.
                         Odpowiedz("300", "Status pobrany");
 
-                        string lString = content1.ToString();
-                        string lKod = Bramka.Wartosc(lString, "Code", "N");
-                        string lTekst = Bramka.Wartosc(lString, "Description", "C");
+                        string lKod = Bramka.Wartosc(content1, "Code", "N");
+                        string lTekst = Bramka.Wartosc(content1, "Description", "C");
                         // The "R" mode returns the rest of the response, so the closing quote and
                         // braces stay on the UPO text.
-                        string lUpo = Bramka.Wartosc(lString, "Upo", "R");
+                        string lUpo = Bramka.Wartosc(content1, "Upo", "R");
 
                         Zmienne.BramkaKod = lKod;
                         Zmienne.BramkaTekst = lTekst;

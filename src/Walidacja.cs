@@ -60,7 +60,7 @@ namespace Bramki
             catch (Exception e)
             {
                 // Wynik is appended to, never reset here, so callers must clear it between runs.
-                Wynik += e.Message.ToString();
+                Wynik += e.Message;
                 Blad = true;
             }
         }
@@ -98,7 +98,7 @@ namespace Bramki
             {
                 if (ve.Severity == XmlSeverityType.Error|| ve.Severity == XmlSeverityType.Warning)
                 {
-                    Walidacja.Wynik = Walidacja.Wynik + "\r\n" + ve.Exception.Message.ToString();
+                    Walidacja.Wynik = Walidacja.Wynik + "\r\n" + ve.Exception.Message;
                 }
             }
         }

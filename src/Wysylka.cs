@@ -28,7 +28,7 @@ namespace Bramki
 
                 string str = System.IO.File.ReadAllText(Zmienne.FolderXml + Zmienne.PlikXades, Encoding.UTF8);
                 // StringContent defaults to text/plain UTF-8.
-                HttpResponseMessage response1 = await client.PostAsync(Zmienne.Adres+"InitUploadSigned?enableValidateQualifiedSignature="+((true).ToString()), new StringContent(str));
+                HttpResponseMessage response1 = await client.PostAsync(Zmienne.Adres+"InitUploadSigned?enableValidateQualifiedSignature=True", new StringContent(str));
                 var content1 = await response1.Content.ReadAsStringAsync(); 
 
                 if (!response1.IsSuccessStatusCode &  response1.StatusCode.ToString() != "OK")
@@ -39,10 +39,9 @@ namespace Bramki
                     return;
                 }
 
-                string lString = content1.ToString();
-                string lNumRef = Bramka.Wartosc(lString, "ReferenceNumber", "C");
-                string lBlobName = Bramka.Wartosc(lString, "BlobName", "C");
-                string lUrl = Bramka.Wartosc(lString, "Url", "C");
+                string lNumRef = Bramka.Wartosc(content1, "ReferenceNumber", "C");
+                string lBlobName = Bramka.Wartosc(content1, "BlobName", "C");
+                string lUrl = Bramka.Wartosc(content1, "Url", "C");
 
                 byte[] lB64;
                 using (var md5 = System.Security.Cryptography.MD5.Create())
