@@ -63,29 +63,29 @@ namespace Bramki
 
             string lKod = "", lTekst = "";
 
-            string lBad = "";
+            string lKluczKod = "";
 
             string lString = "";
 
-            string lCr = "";
+            string lKluczTekst = "";
 
             lString = lOdpowiedz.ToString();
 
-            lBad = "StatusCode:";
-            lPos = lString.IndexOf(lBad);
+            lKluczKod = "StatusCode:";
+            lPos = lString.IndexOf(lKluczKod);
             if (lPos > -1)
             {
-                lString = lString.Substring(lPos + lBad.Length);
+                lString = lString.Substring(lPos + lKluczKod.Length);
                 lEnd = lString.IndexOf(",");
                 // If no comma follows, IndexOf gives -1 and Substring throws.
                 lKod = lString.Substring(0, lEnd);
                 lKod = lKod.Trim();
 
-                lCr = "ReasonPhrase:";
-                lPos = lString.IndexOf(lCr);
+                lKluczTekst = "ReasonPhrase:";
+                lPos = lString.IndexOf(lKluczTekst);
                 if (lPos > -1)
                 {
-                    lString = lString.Substring(lPos + lCr.Length);
+                    lString = lString.Substring(lPos + lKluczTekst.Length);
                     lEnd = lString.IndexOf(",");
                     lTekst= lString.Substring(0, lEnd);
 
