@@ -131,9 +131,9 @@ namespace Bramki
         private static bool Xml_Szyfruj()
         {
 
-            string lPlikDo = Zmienne.FolderXml + Zmienne.PlikXml;
+            string lPlikXml = Zmienne.FolderXml + Zmienne.PlikXml;
             string lPlikAes = Zmienne.FolderTmp + Zmienne.PlikAes;
-            string lPlikPodpis = Zmienne.FolderXml + Zmienne.PlikWyn;
+            string lPlikWyn = Zmienne.FolderXml + Zmienne.PlikWyn;
 
 
 
@@ -146,7 +146,7 @@ namespace Bramki
                     return Odpowiedz("241", "Nie można usunąć tymczasowego pliku " + Zmienne.FolderZip + Zmienne.PlikXml);
                 }
             }
-            File.Copy(lPlikDo, Zmienne.FolderZip + Zmienne.PlikXml, true);
+            File.Copy(lPlikXml, Zmienne.FolderZip + Zmienne.PlikXml, true);
             if (!File.Exists(Zmienne.FolderZip + Zmienne.PlikXml))
             {
                 return Odpowiedz("342", "Nie można skopiować pliku do folderu ZIP");
@@ -165,7 +165,7 @@ namespace Bramki
             {
                 // The SHA-256 is taken over the original XML, not over the zip or the encrypted
                 // file.
-                lB256Hash = sha256.ComputeHash(File.ReadAllBytes(lPlikDo));
+                lB256Hash = sha256.ComputeHash(File.ReadAllBytes(lPlikXml));
             }
             string sha256B64 = Convert.ToBase64String(lB256Hash);
 
@@ -190,8 +190,8 @@ namespace Bramki
                 aesIV = rijAlg.IV;
 
                 using (FileStream fsPlain= new FileStream(Zmienne.FolderTmp + Zmienne.PlikZip,  FileMode.Open))
-                using (FileStream fsEncPath = new FileStream(lPlikAes, FileMode.Create))
-                using (CryptoStream encrypt = new CryptoStream(fsEncPath, rijAlg.CreateEncryptor(), CryptoStreamMode.Write))
+                using (FileStream fsEncrypted = new FileStream(lPlikAes, FileMode.Create))
+                using (CryptoStream encrypt = new CryptoStream(fsEncrypted, rijAlg.CreateEncryptor(), CryptoStreamMode.Write))
                 {
                     // Copies in 1 MiB chunks, so large files are never held whole in memory.
                     byte[] buffer = new byte[1048576];
@@ -225,13 +225,13 @@ namespace Bramki
             }
 
             // readit
-            string xmlContent = File.ReadAllText(lPlikDo);
+            string xmlContent = File.ReadAllText(lPlikXml);
             string schemaVersion =  Regex.Match(xmlContent, "wersjaSchemy=\"(.*?)\"").Groups[1].ToString();
             string systemCode = Regex.Match(xmlContent, "kodSystemowy=\"(.*?)\"").Groups[1].ToString();
             // Group 2 is the KodFormularza content under any prefix. The back-reference requires
             // the closing tag to use the same prefix. With no match, the result is "".
             string formCode = Regex.Match(xmlContent, "<(.*?:)?KodFormularza.*?>(.*?)</\\1?KodFormularza>").Groups[2].ToString();
-            string originalLength = new System.IO.FileInfo(lPlikDo).Length.ToString();
+            string originalLength = new System.IO.FileInfo(lPlikXml).Length.ToString();
             string compressedEncryptedLength = new System.IO.FileInfo(lPlikAes).Length.ToString();
 
             string finalTemplate = SzablonXml()
@@ -239,7 +239,7 @@ namespace Bramki
                 .Replace("<<kodSystemowy>>", systemCode)
                 .Replace("<<wersjaSchemy>>", schemaVersion)
                 .Replace("<<kodFormularza>>", formCode)
-                .Replace("<<filename>>", Path.GetFileName(lPlikDo))
+                .Replace("<<filename>>", Path.GetFileName(lPlikXml))
                 .Replace("<<originalLength>>", originalLength)
                 .Replace("<<sha256hashAsBase64>>", sha256B64)
                 .Replace("<<aesIVAsBase64>>", aesIVb64)
@@ -256,20 +256,20 @@ namespace Bramki
                 }
             }
 
-            if (File.Exists(lPlikPodpis))
+            if (File.Exists(lPlikWyn))
             {
-                File.Delete(lPlikPodpis);
-                if (File.Exists(lPlikPodpis))
+                File.Delete(lPlikWyn);
+                if (File.Exists(lPlikWyn))
                 {
                     return false;
                 }
             }
 
-            File.WriteAllText(lPlikPodpis, finalTemplate);
+            File.WriteAllText(lPlikWyn, finalTemplate);
 
 
 
-            if (!File.Exists(lPlikPodpis)) 
+            if (!File.Exists(lPlikWyn)) 
             {
                 return Odpowiedz("245", "Nie można zapisać pliku Aes"); 
             }
