@@ -34,8 +34,6 @@ namespace Bramki
                 if (!response1.IsSuccessStatusCode &  response1.StatusCode.ToString() != "OK")
                 {
                     Bramka.Blad(response1);
-                    Program.Zapisz();
-                    Okno.Zakoncz();
                     return;
                 }
 
@@ -72,8 +70,6 @@ namespace Bramki
                 {
                     lStream.Close();
                     Bramka.Blad(response2);
-                    Program.Zapisz();
-                    Okno.Zakoncz();
                     return;
                 }
 
@@ -100,12 +96,15 @@ namespace Bramki
                 {
                     Bramka.Blad(response3);
                 }
-                Program.Zapisz();
-                Okno.Zakoncz();
             }
             catch (Exception ex)
             {
                 Odpowiedz("320", "Nie udało sie wysłać pliku - wyjatek : " + ex.Message);
+            }
+            finally
+            {
+                // Every end of the sending, a failure included, saves the response and closes the
+                // window.
                 Program.Zapisz();
                 Okno.Zakoncz();
             }
